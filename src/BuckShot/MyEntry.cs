@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace BuckShot
+{
+    public class MyEntry : Entry
+    {
+        public MyEntry()
+        {
+        }
+    }
+}
