@@ -3,6 +3,14 @@ namespace BuckShot
 {
     public partial class BasicMapPage : ContentPage
     {
+        private Xamarin.Forms.GoogleMaps.Map map;
+        private Sharpnado.Shades.Shadows btnNavigationModeShadow, btnShotModeShadow, btnPlaceShotShadow, btnEndCalibrationShadow, btnPlusShadow,
+            btnMinusShadow, btnDeletePinShadow, btnViewAllShadow, btnPlaceTargetShadow, btnLinkLineShadow;
+        private Button btnNavigationMode, btnShotMode, btnPlaceShot, btnEndCalibration, btnPlus, btnMinus, btnDeletePin, btnViewAll,
+            btnPlaceTarget, btnLinkLine;
+        private ImageButton btnMenu, btnWaterPin, btnCarPin, btnCampPin, btnAnimalPin, btnKillPin, btnPinTypes;
+        private BoxView BoxPinSelector;
+
         private void InitializeComponent()
         {
             map = new Xamarin.Forms.GoogleMaps.Map();

@@ -1,0 +1,43 @@
+using System;
+using System.Threading.Tasks;
+
+using Xamarin.Forms;
+using BuckShot.Services;
+using Newtonsoft.Json;
+
+namespace BuckShot
+{
+    public partial class ResetPasswordPage : ContentPage
+    {
+        public ResetPasswordPage()
+        {
+            InitializeComponent();
+        }
+
+        void back(object sender, EventArgs e)
+        {
+            Navigation.PopAsync();
+        }
+
+        async void reset(object sender, EventArgs e)
+        {
+            await sendReset();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            Navigation.PopAsync();
+            return true;
+        }
+
+        async Task sendReset()
+        {
+            var body = "{\"email\": " + JsonConvert.ToString(txtEmail.Text ?? "") + "}";
+
+            await RestBase.restful("/resetPassword", null, null, body, true);
+
+            await DisplayAlert("Password Reset", "A new password has been sent to your email address.", "OK");
+            await Navigation.PopAsync();
+        }
+    }
+}
