@@ -33,12 +33,11 @@ public abstract class AppTest : IAsyncLifetime
     protected string Storage => Path.Combine(Folder, "phone");
     protected string ServerData => Path.Combine(Folder, "server.json");
 
-    public virtual Task InitializeAsync() => StartServer();
+    public virtual Task InitializeAsync() => StartServer(Hunter());
 
     protected async Task StartServer(params User[] users)
     {
-        if (users.Length > 0)
-            File.WriteAllText(ServerData, JsonSerializer.Serialize(new Data { users = users.ToList() }));
+        File.WriteAllText(ServerData, JsonSerializer.Serialize(new Data { users = users.ToList(), nextShotID = 100, nextTargetID = 100 }));
         server = Program.Build(new[] { "--urls", "http://127.0.0.1:0", "--data", ServerData });
         await server.StartAsync();
         ServerAddress = server.Urls.First();
@@ -46,19 +45,39 @@ public abstract class AppTest : IAsyncLifetime
 
     protected Task StopServer() => server.StopAsync();
 
+    protected async Task Reseed(params User[] users)
+    {
+        await StopServer();
+        await StartServer(users);
+    }
+
     public async Task DisposeAsync()
     {
-        if (Phone?.App != null)
-            await Ui(() =>
-            {
-                foreach (var map in Phone.Navigation.NavigationStack.OfType<BasicMapPage>())
-                    foreach (var name in new[] { "timer", "syncTimer" })
-                        ((Timer)typeof(BasicMapPage).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map)).Dispose();
-            });
+        await StopMaps();
         ui?.Stop();
         await server.StopAsync();
         Assert.Empty(Unhandled);
     }
+
+    // The map pages' timers: stopped when the phone is put down, fired at once to play two minutes passing.
+    static Timer MapTimer(BasicMapPage page, string name) => (Timer)typeof(BasicMapPage).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+
+    async Task StopMaps()
+    {
+        if (Phone?.App != null)
+            await Ui(() =>
+            {
+                foreach (var page in Phone.Navigation.NavigationStack.OfType<BasicMapPage>())
+                {
+                    MapTimer(page, "timer").Dispose();
+                    MapTimer(page, "syncTimer").Dispose();
+                }
+            });
+    }
+
+    protected Task RunSync() => Ui(() => MapTimer(Phone.Navigation.NavigationStack.OfType<BasicMapPage>().Single(), "syncTimer").Change(0, Timeout.Infinite));
+
+    protected static T Private<T>(object target, string name) => (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
     // Starts the app as the phone does, online, with no location yet.
     protected async Task StartApp(bool fresh = true)
@@ -76,6 +95,7 @@ public abstract class AppTest : IAsyncLifetime
         }
         Alert.Pending.Clear();
         await PopupNavigation.Instance.PopAllAsync();
+        await StopMaps();
         ui?.Stop();
         ui = UiThread.StartNew();
         ui.Error += Unhandled.Add;
@@ -132,18 +152,62 @@ public abstract class AppTest : IAsyncLifetime
         return JsonNode.Parse(await response.Content.ReadAsStringAsync()).AsObject();
     }
 
-    protected static User Hunter(DateTime? startDate = null) => new()
+    // The server's user for the tests: on the free plan from startDate (now: in the two-day trial).
+    protected static User Hunter(DateTime? startDate = null, params JsonObject[] logs) => new()
     {
         User_ID = 1, Username = "hunter", Email = "hunter@example.com", Password = "secret", Token = "T0KEN",
-        Subscription = 1, Subscription_name = "Free", featureSet_ID = 0, startDate = startDate ?? DateTime.Now
+        Subscription = 1, Subscription_name = "Free", featureSet_ID = 0, startDate = startDate ?? DateTime.Now, logs = logs.ToList()
     };
 
-    // Signs the hunter in through LoginPage and waits for the map.
-    protected async Task SignIn(string password = "secret")
+    // Signs the hunter in through LoginPage, standing at the given place, and waits for the map.
+    protected async Task SignIn(double latitude = -25.7461, double longitude = 28.1881)
     {
         await StartApp();
+        await LogIn(latitude, longitude);
+    }
+
+    protected async Task LogIn(double latitude = -25.7461, double longitude = 28.1881)
+    {
         await UntilOn<LoginPage>();
-        await Do("type txtUsername hunter@example.com", "type txtPassword " + password, "tap btnLogin");
+        Geolocation.DeviceLocation = new Location(latitude, longitude);
+        await Do("type txtUsername hunter@example.com", "type txtPassword secret", "tap btnLogin");
         await UntilOn<BasicMapPage>();
     }
+
+    protected async Task PlaceShot(string distance, string animal)
+    {
+        await Do("tap btnPlaceShot");
+        await UntilOn<ShotInfoPopup>();
+        await Do("pick distancePicker " + distance, "type txtAnimal " + animal, "type txtLocation North camp", "tap btnSubmit");
+        await UntilOn<BasicMapPage>();
+    }
+
+    // A kill pin in navigation mode, linked to map line 0.
+    protected async Task DropLinkedKill(string comment)
+    {
+        await Do("tap btnNavigationMode", "tap btnPlaceTarget", "line 0", "tap btnLinkLine");
+        await UntilOn<PopUps.TargetInfoPopup>();
+        await Do("type txtComment " + comment, "tap btnSubmit");
+        await UntilOn<BasicMapPage>();
+    }
+
+    protected async Task OpenMenu(string button = null)
+    {
+        await Do("tap btnMenu");
+        await UntilOn<SlideMenuPopup>();
+        if (button != null)
+            await Do("tap " + button);
+    }
+
+    // A log as the server keeps it, in LoggingDisplay's fields; -1 and App.defaultDate where it has no shot or target.
+    protected static JsonObject ServerLog(int shotID, DateTime? shotDate, int targetID, DateTime? targetDate, string animal = "Kudu") => new()
+    {
+        ["shotID"] = shotID, ["shotIndex"] = -1, ["shotLat"] = shotDate == null ? -1 : 0.0, ["shotLon"] = shotDate == null ? -1 : 0.0,
+        ["shotDate"] = shotDate ?? App.defaultDate, ["shotDist"] = 200, ["shotBearing"] = 45.0, ["shotAnimal"] = shotDate == null ? "" : animal,
+        ["shotLocation"] = "North camp", ["shotComment"] = "", ["targetID"] = targetID, ["targetIndex"] = -1,
+        ["targetLat"] = targetDate == null ? -1 : 0.0, ["targetLon"] = targetDate == null ? -1 : 0.001, ["targetDate"] = targetDate ?? App.defaultDate,
+        ["targetAnimal"] = targetDate == null ? "" : animal, ["targetComment"] = "", ["tableIDs"] = true
+    };
+
+    protected JsonArray ServerLogs() => ServerState()["users"][0]["logs"].AsArray();
 }

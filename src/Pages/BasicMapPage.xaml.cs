@@ -182,7 +182,7 @@ namespace BuckShot
             };
             if (shotPinEnabled && shotDist > 0)
             {
-                map.Pins.Add(shotPin);
+                map.Pins.Add(endPin);
             }
             else
             {

@@ -101,8 +101,8 @@ public sealed class Phone
                 map.Polylines[int.Parse(Arg(1))].SendTap();
                 return "tapped line " + Arg(1);
             case "pin":
-                map.SendPinClicked(PinTagged(map, Arg(1)));
-                return "tapped pin " + Arg(1);
+                map.SendPinClicked(PinTagged(map, line.Substring(4)));
+                return "tapped pin " + line.Substring(4);
             case "drag":
                 var dragged = line.Split(' ');
                 map.SendPinDragEnd(PinTagged(map, string.Join(' ', dragged[1..^2])),
