@@ -210,6 +210,8 @@ public class MapTests : AppTest
         await OpenMenu();
         await Do("pick incrementPicker 50");
         await Until(() => Stored("properties.txt").Contains("\"markerIncrement\":50"), "the increment saved");
+        await RunSync();
+        await Until(() => ServerLogs().Count == 1, "the log synced");
 
         await StartApp(fresh: false);
         await UntilOn<BasicMapPage>();
