@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
-    public enum DistanceUnits { Kilometers, Miles }
-    public enum SensorSpeed { Default, UI, Game, Fastest }
+    public enum DistanceUnits { Kilometers }
+    public enum SensorSpeed { UI }
 
     public class Location
     {
@@ -23,8 +23,7 @@ namespace Xamarin.Essentials
             var dLon = (locationEnd.Longitude - locationStart.Longitude) * radians;
             var a = Math.Pow(Math.Sin(dLat / 2), 2) +
                     Math.Cos(locationStart.Latitude * radians) * Math.Cos(locationEnd.Latitude * radians) * Math.Pow(Math.Sin(dLon / 2), 2);
-            var kilometers = 6371.0 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
-            return units == DistanceUnits.Kilometers ? kilometers : kilometers / 1.609344;
+            return 6371.0 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
         }
     }
 

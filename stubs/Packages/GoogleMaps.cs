@@ -84,7 +84,7 @@ namespace Xamarin.Forms.GoogleMaps
         }
     }
 
-    public enum MapType { Street, Satellite, Hybrid, Terrain, None }
+    public enum MapType { Terrain, None }
     public enum PinType { Generic, Place, SearchResult }
 
     public sealed class BitmapDescriptor

@@ -10,7 +10,7 @@ namespace Plugin.InAppBilling
 {
     public enum ItemType { InAppPurchase, Subscription }
     public enum ConsumptionState { NoYetConsumed, Consumed }
-    public enum PurchaseState { Unknown, Purchased }
+    public enum PurchaseState { Purchased }
 
     public class InAppBillingProduct
     {

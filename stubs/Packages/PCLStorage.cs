@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace PCLStorage
 {
-    public enum CreationCollisionOption { GenerateUniqueName, ReplaceExisting, FailIfExists, OpenIfExists }
+    public enum CreationCollisionOption { ReplaceExisting, OpenIfExists }
     public enum ExistenceCheckResult { NotFound, FileExists, FolderExists }
 
     public interface IFileSystem

@@ -4,8 +4,8 @@ using System.Threading.Tasks;
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
-    public enum Permission { Unknown, Location }
+    public enum PermissionStatus { Unknown, Granted }
+    public enum Permission { Location }
 }
 
 namespace Plugin.Permissions

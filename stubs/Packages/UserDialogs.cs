@@ -3,7 +3,7 @@ using System;
 
 namespace Acr.UserDialogs
 {
-    public enum MaskType { Black, Clear, Gradient, None }
+    public enum MaskType { Black }
 
     public interface IUserDialogs
     {

@@ -19,9 +19,7 @@ namespace Xamarin.Forms
         public static Color Black => FromHex("000000");
         public static Color Silver => FromHex("C0C0C0");
         public static Color Gray => FromHex("808080");
-        public static Color LightGray => FromHex("D3D3D3");
         public static Color Red => FromHex("FF0000");
-        public static Color Blue => FromHex("0000FF");
 
         public static Color FromHex(string hex)
         {
@@ -76,7 +74,7 @@ namespace Xamarin.Forms
         public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
     }
 
-    public enum Aspect { AspectFit, AspectFill, Fill }
+    public enum Aspect { AspectFit, AspectFill }
 
     public abstract class TypeConverter
     {
@@ -167,7 +165,7 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
 
 namespace Xamarin.Forms.Xaml
 {
-    public enum XamlCompilationOptions { Skip, Compile }
+    public enum XamlCompilationOptions { Compile }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly)]
     public sealed class XamlCompilationAttribute : Attribute
