@@ -61,7 +61,9 @@ public class AccountTests : AppTest
     {
         await StartApp();
         await UntilOn<LoginPage>();
-        await Do("type txtUsername hunter", "type txtPassword wrong", "tap btnLogin");
+        await Do("type txtUsername hunter", "enter txtUsername");
+        Assert.Same(await Get<Entry>("txtPassword"), VisualElement.Focused);
+        await Do("type txtPassword wrong", "enter txtPassword");
         Assert.StartsWith("Invalid login", (await Answer("Login Failed", "OK")).Message);
 
         await StopServer();

@@ -56,6 +56,7 @@ public abstract class AppTest : IAsyncLifetime
         await StopMaps();
         ui?.Stop();
         await server.StopAsync();
+        Directory.Delete(Folder, true);
         Assert.Empty(Unhandled);
     }
 
