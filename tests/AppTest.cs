@@ -43,7 +43,14 @@ public abstract class AppTest : IAsyncLifetime
         ServerAddress = server.Urls.First();
     }
 
-    protected Task StopServer() => server.StopAsync();
+    protected async Task StopServer()
+    {
+        if (server == null)
+            return;
+        await server.StopAsync();
+        await server.DisposeAsync();
+        server = null;
+    }
 
     protected async Task Reseed(params User[] users)
     {
@@ -55,7 +62,7 @@ public abstract class AppTest : IAsyncLifetime
     {
         await StopMaps();
         ui?.Stop();
-        await server.StopAsync();
+        await StopServer();
         Directory.Delete(Folder, true);
         Assert.Empty(Unhandled);
     }

@@ -123,12 +123,14 @@ public class HistoryTests : AppTest
         await UntilOn<logViewPage>();
         CrossConnectivity.Current.IsConnected = true;
 
+        var shot = Private<Models.ShotInfo[]>(Phone.Navigation.NavigationStack.Single(p => p is BasicMapPage), "shotInfos")[0];
         await RunSync();
-        await Until(() => App.logList.Count == 3 && App.logList.All(l => l.tableIDs), "the logs refreshed from the server");
+        await Until(() => shot.logID != -1, "the shot matched to its server id");
+        Assert.Equal(3, App.logList.Count);
+        Assert.All(App.logList, l => Assert.True(l.tableIDs));
         Assert.Empty(App.deleteLogList);
         var uploaded = Assert.Single(ServerLogs(), l => (string)l["shotAnimal"] == "Warthog");
+        Assert.Equal((int)uploaded["shotID"], shot.logID);
         Assert.DoesNotContain(ServerLogs(), l => (int)l["shotID"] == 3);
-        var map = (BasicMapPage)Phone.Navigation.NavigationStack.Single(p => p is BasicMapPage);
-        Assert.Equal((int)uploaded["shotID"], Private<Models.ShotInfo[]>(map, "shotInfos")[0].logID);
     }
 }

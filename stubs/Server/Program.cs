@@ -68,7 +68,12 @@ public class Store
         Data = File.Exists(path) ? JsonSerializer.Deserialize<Data>(File.ReadAllText(path)) : new Data();
     }
 
-    public void Save() => File.WriteAllText(path, JsonSerializer.Serialize(Data, new JsonSerializerOptions { WriteIndented = true }));
+    // Written whole, then moved into place, so that the file is never seen half written.
+    public void Save()
+    {
+        File.WriteAllText(path + ".tmp", JsonSerializer.Serialize(Data, new JsonSerializerOptions { WriteIndented = true }));
+        File.Move(path + ".tmp", path, true);
+    }
 
     public User ByToken(JsonObject body) => Data.users.FirstOrDefault(u => u.Token != null && u.Token == Routes.Text(body, "Token"));
 }
