@@ -88,10 +88,12 @@ public class AccountTests : AppTest
         Assert.Equal(3, Assert.Single(App.logList).shotID);
 
         App.logList = new List<Models.LoggingDisplay>();
+        App.userInfo = null;
         CrossConnectivity.Current.IsConnected = false;
         await StartApp(fresh: false);
         await UntilOn<BasicMapPage>();
         Assert.Equal(3, Assert.Single(App.logList).shotID);
+        Assert.Equal(("hunter", "T0KEN", 1), (App.userInfo.Username, App.userInfo.Token, App.userInfo.Subscripiton));
     }
 
     [Fact]

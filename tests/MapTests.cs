@@ -77,6 +77,14 @@ public class MapTests : AppTest
         await Do("type txtAnimal Impala", "tap btnSubmit");
         await UntilOn<BasicMapPage>();
         Assert.Equal((-1.0, "Impala"), (App.logList[1].shotLat, App.logList[1].targetAnimal));
+
+        // the shot's log has its target already: this one is logged alone
+        await Do("tap btnPlaceTarget", "line 0", "tap btnLinkLine");
+        await UntilOn<TargetInfoPopup>();
+        await Do("type txtComment Second", "tap btnSubmit");
+        await UntilOn<BasicMapPage>();
+        Assert.Equal((3, -1.0, "Second"), (App.logList.Count, App.logList[2].shotLat, App.logList[2].targetComment));
+        Assert.Equal("Clean shot", App.logList[0].targetComment);
     }
 
     [Fact]
