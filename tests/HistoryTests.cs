@@ -26,6 +26,9 @@ public class HistoryTests : AppTest
         return await Ui(Phone.Screen);
     }
 
+    // A label's number as the phone reads it, in its culture.
+    Task<double> Number(string label) => Ui(() => double.Parse(Phone.Find<Label>(label).Text));
+
     [Fact]
     public async Task TheHistoryListsLogsNewestFirstAndALogShowsItsShotAndTarget()
     {
@@ -41,7 +44,7 @@ public class HistoryTests : AppTest
         Assert.Contains("shotDist: text \"200\"", detail);
         Assert.Contains("targetDate: text \"11/01/2026 10:30\"", detail);
         Assert.Contains("targetBearing: text \"90\"", detail);
-        Assert.Equal(111.19, double.Parse((await Get<Label>("targetDist")).Text), 1);
+        Assert.Equal(111.19, await Number("targetDist"), 1);
     }
 
     [Fact]
@@ -55,7 +58,7 @@ public class HistoryTests : AppTest
         var shotOnly = await Row(0);
         Assert.Contains("shotAnimal: text \"Eland\"", shotOnly);
         Assert.Contains("shotDistLabel: text \"Shot Distance (yd)\"", shotOnly);
-        Assert.Equal(218.72, double.Parse((await Get<Label>("shotDist")).Text), 2);
+        Assert.Equal(218.72, await Number("shotDist"), 2);
         Assert.DoesNotContain("targetAnimal:", shotOnly);
 
         await Do("back");
@@ -66,7 +69,7 @@ public class HistoryTests : AppTest
 
         await Do("back");
         await Row(2);
-        Assert.Equal(121.6, double.Parse((await Get<Label>("targetDist")).Text), 1);
+        Assert.Equal(121.6, await Number("targetDist"), 1);
     }
 
     [Fact]

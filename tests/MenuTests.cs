@@ -29,8 +29,9 @@ public class MenuTests : AppTest
         Assert.Equal(32, map.Circles.Count);
         await Until(() => Stored("properties.txt").Contains("\"markerIncrement\":50"), "the increment saved");
 
-        await Do("type txtDeclination -10", "enter txtDeclination");
-        await Until(() => Stored("properties.txt").Contains("\"declination\":-10.0"), "the offset saved");
+        // The phone reads the typed offset with ',' as its decimal separator.
+        await Do("type txtDeclination -10.5", "enter txtDeclination");
+        await Until(() => Stored("properties.txt").Contains("\"declination\":-10.5"), "the offset saved");
     }
 
     // Start at the landmark, walk west, point back at it (heading 0, as no reading came): the line's bearing, 90,

@@ -113,7 +113,7 @@ public sealed class Phone
                 return "tapped My Location";
             case "gps":
                 Geolocation.DeviceLocation = new Location(Number(1), double.Parse(words[2], CultureInfo.InvariantCulture));
-                return "the device is at " + Number(1) + ", " + words[2];
+                return FormattableString.Invariant($"the device is at {Number(1)}, {words[2]}");
             case "online":
             case "offline":
                 CrossConnectivity.Current.IsConnected = words[0] == "online";

@@ -1,6 +1,8 @@
 // Stand-in for the phone's UI thread: one thread runs the app's work in order, async handlers come back to it,
 // and an exception that the app leaves unhandled is reported through Error instead of being swallowed.
+// The phone's locale is en-ZA: English texts, ',' as the decimal separator.
 using System.Collections.Concurrent;
+using System.Globalization;
 
 namespace BuckShot.Host;
 
@@ -22,6 +24,7 @@ public sealed class UiThread : SynchronizationContext
     public void Run()
     {
         SetSynchronizationContext(this);
+        CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("en-ZA");
         foreach (var action in queue.GetConsumingEnumerable())
         {
             try { action(); }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -16,7 +17,7 @@ namespace Xamarin.Forms.GoogleMaps
         public Position(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
         public double Latitude { get; }
         public double Longitude { get; }
-        public override string ToString() => Latitude.ToString("0.00000") + ", " + Longitude.ToString("0.00000");
+        public override string ToString() => Latitude.ToString("0.00000", CultureInfo.InvariantCulture) + ", " + Longitude.ToString("0.00000", CultureInfo.InvariantCulture);
     }
 
     public struct Distance
