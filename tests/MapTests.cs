@@ -72,11 +72,13 @@ public class MapTests : AppTest
         var log = Assert.Single(App.logList);
         Assert.Equal(("Kudu", "Clean shot", 0, false), (log.targetAnimal, log.targetComment, log.targetIndex, log.tableIDs));
 
-        await Do("tap btnPlaceTarget", "tap btnLinkLine");
+        // dragged away from the GPS, the map's centre is the log's target, while the pin stands at the GPS
+        await Do("pan -25.75 28.2", "tap btnPlaceTarget", "tap btnLinkLine");
         await UntilOn<TargetInfoPopup>();
         await Do("type txtAnimal Impala", "tap btnSubmit");
         await UntilOn<BasicMapPage>();
-        Assert.Equal((-1.0, "Impala"), (App.logList[1].shotLat, App.logList[1].targetAnimal));
+        Assert.Equal((-1.0, "Impala", -25.75, 28.2), (App.logList[1].shotLat, App.logList[1].targetAnimal, App.logList[1].targetLat, App.logList[1].targetLon));
+        Assert.Equal(new Position(-25.7461, 28.1881), map.Pins.Single(p => (string)p.Tag == "Target 2").Position);
 
         // the shot's log has its target already: this one is logged alone
         await Do("tap btnPlaceTarget", "line 0", "tap btnLinkLine");

@@ -57,7 +57,7 @@ public sealed class Phone
         var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         string Arg(int i) => i < words.Length ? words[i] : throw new ArgumentException("'" + words[0] + "' needs more");
         double Number(int i) => double.Parse(Arg(i), CultureInfo.InvariantCulture);
-        var map = words[0] is "line" or "pin" or "drag" or "mylocation" ? Find<Map>("map") : null;
+        var map = words[0] is "line" or "pin" or "drag" or "pan" or "mylocation" ? Find<Map>("map") : null;
 
         switch (words[0])
         {
@@ -108,6 +108,9 @@ public sealed class Phone
                 map.SendPinDragEnd(PinTagged(map, string.Join(' ', dragged[1..^2])),
                     new Position(double.Parse(dragged[^2], CultureInfo.InvariantCulture), double.Parse(dragged[^1], CultureInfo.InvariantCulture)));
                 return "dragged pin";
+            case "pan":
+                map.SendDrag(new Position(Number(1), Number(2)));
+                return "dragged the map";
             case "mylocation":
                 map.SendMyLocationButtonClicked();
                 return "tapped My Location";

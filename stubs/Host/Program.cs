@@ -11,6 +11,10 @@ Directory.CreateDirectory(storage);
 var screen = Console.Out;
 Console.SetOut(TextWriter.Synchronized(new StreamWriter(Path.Combine(storage, "app.log"), true) { AutoFlush = true }));
 
+// --offline: the phone has no connection from the start, until the `online` command.
+if (args.Contains("--offline"))
+    Plugin.Connectivity.CrossConnectivity.Current.IsConnected = false;
+
 var ui = new UiThread();
 var phone = new Phone(ui);
 ui.Error += e => screen.WriteLine("!! unhandled exception in the app: " + e);

@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms.GoogleMaps (not served here): a Map that holds its state and draws nothing.
-// Camera moves complete at once; taps, drags and the My Location button are raised by whoever plays the user.
+// Camera moves complete at once; taps, drags of pins and of the map, and the My Location button are raised by whoever
+// plays the user.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -236,6 +237,14 @@ namespace Xamarin.Forms.GoogleMaps
         {
             pin.Position = position;
             PinDragEnd?.Invoke(this, new PinDragEventArgs(pin));
+        }
+
+        // A drag by the user's finger: the camera starts moving, comes to rest over the new centre, and idles.
+        public void SendDrag(Position target)
+        {
+            CameraMoveStarted?.Invoke(this, new CameraMoveStartedEventArgs());
+            CameraPosition = new CameraPosition(target, CameraPosition.Zoom, CameraPosition.Bearing, CameraPosition.Tilt);
+            CameraIdled?.Invoke(this, new CameraIdledEventArgs());
         }
 
         public void SendMyLocationButtonClicked() => MyLocationButtonClicked?.Invoke(this, new MyLocationButtonClickedEventArgs());
