@@ -37,6 +37,13 @@ public class AccountTests : AppTest
         await Answer("Password Reset", "OK");
         await UntilOn<LoginPage>();
         Assert.Equal("failed", (string)(await Call("/login", new { username = "hunter", password = "secret" }))["Status"]);
+
+        await StopServer();
+        await Do("tap btnReset");
+        await UntilOn<ResetPasswordPage>();
+        await Do("type txtEmail hunter@example.com", "tap btnReset");
+        await Answer("Password Reset Failed", "OK");
+        Assert.IsType<ResetPasswordPage>(await Top());
     }
 
     [Fact]

@@ -91,6 +91,13 @@ public class HistoryTests : AppTest
         Assert.Equal(2, App.logList.Count);
         Assert.Empty(App.deleteLogList);
         Assert.Contains("[1] 11/10/2026 | Impala", await Ui(Phone.Screen));
+
+        // connected, but the server is down: the delete is queued
+        await StopServer();
+        await Row(1);
+        await Do("tap btnDelete");
+        await UntilOn<logViewPage>();
+        Assert.Equal(2, Assert.Single(App.deleteLogList).targetID);
     }
 
     [Fact]

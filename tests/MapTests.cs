@@ -72,12 +72,12 @@ public class MapTests : AppTest
         var log = Assert.Single(App.logList);
         Assert.Equal(("Kudu", "Clean shot", 0, false), (log.targetAnimal, log.targetComment, log.targetIndex, log.tableIDs));
 
-        // dragged away from the GPS, the map's centre is the log's target, while the pin stands at the GPS
+        // dragged away from the GPS, the pin and the log's target are both at the GPS
         await Do("pan -25.75 28.2", "tap btnPlaceTarget", "tap btnLinkLine");
         await UntilOn<TargetInfoPopup>();
         await Do("type txtAnimal Impala", "tap btnSubmit");
         await UntilOn<BasicMapPage>();
-        Assert.Equal((-1.0, "Impala", -25.75, 28.2), (App.logList[1].shotLat, App.logList[1].targetAnimal, App.logList[1].targetLat, App.logList[1].targetLon));
+        Assert.Equal((-1.0, "Impala", -25.7461, 28.1881), (App.logList[1].shotLat, App.logList[1].targetAnimal, App.logList[1].targetLat, App.logList[1].targetLon));
         Assert.Equal(new Position(-25.7461, 28.1881), map.Pins.Single(p => (string)p.Tag == "Target 2").Position);
 
         // the shot's log has its target already: this one is logged alone
@@ -128,6 +128,11 @@ public class MapTests : AppTest
         await Do("pin Water 0");
         await UntilOn<MiscInfoPopup>();
         Assert.Equal("Fresh water", (await Get<Entry>("txtComment")).Text);
+        await Do("back");
+        await UntilOn<BasicMapPage>();
+        Assert.Single(map.Pins);
+        await Do("pin Water 0");
+        await UntilOn<MiscInfoPopup>();
         await Do("tap btnDelete");
         await UntilOn<BasicMapPage>();
         Assert.Empty(map.Pins);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Plugin.InAppBilling;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -32,6 +33,15 @@ public class MenuTests : AppTest
         // The phone reads the typed offset with ',' as its decimal separator.
         await Do("type txtDeclination -10.5", "enter txtDeclination");
         await Until(() => Stored("properties.txt").Contains("\"declination\":-10.5"), "the offset saved");
+
+        // a phone whose culture has '.' as its decimal separator reads it too
+        await Ui(() =>
+        {
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+            Phone.Execute("type txtDeclination -12.5");
+            Phone.Execute("enter txtDeclination");
+        });
+        await Until(() => Stored("properties.txt").Contains("\"declination\":-12.5"), "the offset saved in en-US");
     }
 
     // Start at the landmark, walk west, point back at it (heading 0, as no reading came): the line's bearing, 90,
@@ -104,6 +114,7 @@ public class MenuTests : AppTest
         Assert.Equal(new[] { "1 month for $9", "3 months for $27", "12 months for $49" },
             await Ui(() => new[] { "btnMonthlySub", "btnSeasonallySub", "btnAnnuallySub" }.Select(b => Phone.Find<Button>(b).Text).ToArray()));
         Assert.Contains("1 month for $9", Stored("prices.txt"));
+        Assert.Equal(ItemType.Subscription, App.correctType);
 
         await Do("tap btnAnnuallySub");
         await Answer("Purchase failed", "OK");

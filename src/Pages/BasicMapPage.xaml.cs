@@ -321,6 +321,8 @@ namespace BuckShot
                 if (geoLocationTask != null)
                 {
                     fallbackPosition = new Position(geoLocationTask.Result.Latitude, geoLocationTask.Result.Longitude);
+                    tarNumLat = fallbackPosition.Latitude;
+                    tarNumLon = fallbackPosition.Longitude;
                     latStr = geoLocationTask.Result.Latitude.ToString("0.000");
                     lonStr = geoLocationTask.Result.Longitude.ToString("0.000");
                 }

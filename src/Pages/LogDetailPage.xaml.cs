@@ -175,7 +175,7 @@ namespace BuckShot.Pages
                     jsonValue += "\"targetID\":  \"" + tempTargetID.ToString() + "\"}";
                     StatusResponse response = JsonConvert.DeserializeObject<StatusResponse>(await RestBase.restful(routeValue, null, null, jsonValue, true));
 
-                    if (response.Status == "done")
+                    if (response?.Status == "done")
                     {
                         App.deleteLogList.Remove(App.selectedLog); // remove from delete list
                         if (App.deleteLogList.Count > 0)
@@ -212,7 +212,7 @@ namespace BuckShot.Pages
                     jsonValue += "\"targetID\":  \"" + lg.targetID.ToString() + "\"}";
                     StatusResponse response = JsonConvert.DeserializeObject<StatusResponse>(await RestBase.restful(routeValue, null, null, jsonValue, true));
 
-                    if (response.Status == "done")
+                    if (response?.Status == "done")
                     {
                         App.deleteLogList.Remove(lg); // remove from delete list
                     }

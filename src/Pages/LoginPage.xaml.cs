@@ -81,7 +81,7 @@ namespace BuckShot
                                     var dRes = await RestBase.restful("/deleteLog", null, null, pkg);
 
                                     var resDel = JsonConvert.DeserializeObject<StatusResponse>(dRes);
-                                    if (resDel.Status == "done")
+                                    if (resDel?.Status == "done")
                                     {
 
                                         App.deleteLogList.Remove(lg);
@@ -186,7 +186,7 @@ namespace BuckShot
                             var dRes = await RestBase.restful("/deleteLog", null, null, pkg);
 
                             var resDel = JsonConvert.DeserializeObject<StatusResponse>(dRes);
-                            if (resDel.Status == "done")
+                            if (resDel?.Status == "done")
                             {
 
                                 App.deleteLogList.Remove(lg);

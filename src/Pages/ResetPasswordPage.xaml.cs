@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
+using BuckShot.Models;
 using BuckShot.Services;
 using Newtonsoft.Json;
 
@@ -34,10 +35,16 @@ namespace BuckShot
         {
             var body = "{\"email\": " + JsonConvert.ToString(txtEmail.Text ?? "") + "}";
 
-            await RestBase.restful("/resetPassword", null, null, body, true);
-
-            await DisplayAlert("Password Reset", "A new password has been sent to your email address.", "OK");
-            await Navigation.PopAsync();
+            var response = await RestBase.restful("/resetPassword", null, null, body, true);
+            if (response != "" && JsonConvert.DeserializeObject<StatusResponse>(response).Status == "done")
+            {
+                await DisplayAlert("Password Reset", "A new password has been sent to your email address.", "OK");
+                await Navigation.PopAsync();
+            }
+            else
+            {
+                await DisplayAlert("Password Reset Failed", "Your password could not be reset, please check your connection and try again.", "OK");
+            }
         }
     }
 }

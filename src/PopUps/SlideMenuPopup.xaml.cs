@@ -78,7 +78,7 @@ namespace BuckShot
             {
                 try
                 {
-                    parentPage.declination = double.Parse(txtDeclination.Text.Replace('.', ','));
+                    parentPage.declination = double.Parse(txtDeclination.Text.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
                     parentPage.storeProperties();
                 }
                 catch(Exception)
@@ -224,7 +224,7 @@ namespace BuckShot
         private async Task deleteStoredUser()
         {
             App.userInfo = null;
-            IFolder buckshotFolder = await FileSystem.Current.LocalStorage.CreateFolderAsync("BuckShot", CreationCollisionOption.OpenIfExists);
+            IFolder buckshotFolder = await PCLStorage.FileSystem.Current.LocalStorage.CreateFolderAsync("BuckShot", CreationCollisionOption.OpenIfExists);
             string filename = "user.txt";
             await buckshotFolder.GetFileAsync(filename).Result.DeleteAsync();
 

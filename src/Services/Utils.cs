@@ -72,7 +72,7 @@ namespace BuckShot.Services
                     System.Console.WriteLine("Items retrieved");
                     foreach (var item in items)
                     {
-                        App.correctType = ItemType.InAppPurchase;
+                        App.correctType = ItemType.Subscription;
                         if (item.ProductId == "promonthlysingle1")
                         {
                             System.Console.WriteLine("found monthly");

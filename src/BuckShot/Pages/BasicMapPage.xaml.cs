@@ -489,12 +489,20 @@ namespace BuckShot
         private async void checkLocation(object stateInfo)
         {
             System.Console.WriteLine("Checking location");
-            Location currentLocation = await Geolocation.GetLastKnownLocationAsync();
-
-            if (currentLocation != null)
+            try
             {
-                if (!navigationEnabled || firstUpdate)
-                    updateMap();
+                Location currentLocation = await Geolocation.GetLastKnownLocationAsync();
+
+                if (currentLocation != null)
+                {
+                    if (!navigationEnabled || firstUpdate)
+                        updateMap();
+                }
+            }
+            catch (Exception e)
+            {
+                System.Console.WriteLine("unable to get location");
+                System.Console.WriteLine(e.ToString());
             }
         }
 

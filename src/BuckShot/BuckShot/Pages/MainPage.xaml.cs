@@ -28,7 +28,7 @@ namespace BuckShot
         /** ask the user for the location permissions
          * if the user grants the permissions for this feature,
          * then send the device to the login page
-         * else, ask again unless the status is unknown.
+         * else, ask again while the device can still ask the user, unless the status is unknown.
          */
         private async void checkPermissions()
         {
@@ -58,7 +58,7 @@ namespace BuckShot
                     //push login page.
                     return;
                 }
-                if (permissionStatus != PermissionStatus.Unknown)
+                if (permissionStatus != PermissionStatus.Unknown && await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.Location))
                 {
                     checkPermissions();
                 }

@@ -54,7 +54,6 @@ async void deleteMisc(object sender, System.EventArgs e) {
 }
 
 protected override bool OnBackButtonPressed() {
-    ppage.deleteMiscPin(miscPin);
     ppage.unselectPin();
     Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(true);
     return true;
