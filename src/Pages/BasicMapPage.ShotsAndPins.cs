@@ -118,14 +118,14 @@ namespace BuckShot
                 endPinTag = "hide";
             }
                 
-            var caldulatedPosition = calculatePosition(new Position(lat, lon), shotDistLocal / 1000, headingHolder + declination);
+            var calculatedPosition = calculatePosition(new Position(lat, lon), shotDistLocal / 1000, headingHolder + declination);
             Pin endPin = new Pin
             {
                 Tag = endPinTag,
                 Type = PinType.SearchResult,
                 Label = "Shot " + shotCount.ToString() + " end " + "(" + shotDistLocal.ToString() + "m)",
-                Address = ("Lat: " + caldulatedPosition.Latitude.ToString("0.000") + " Lon: " + caldulatedPosition.Longitude.ToString("0.000")),
-                Position = caldulatedPosition,
+                Address = ("Lat: " + calculatedPosition.Latitude.ToString("0.000") + " Lon: " + calculatedPosition.Longitude.ToString("0.000")),
+                Position = calculatedPosition,
                 Icon = BitmapDescriptorFactory.FromView(new Custom.BindingPinView("", "ShotPin.png")),
                 IsDraggable = false,
             };
@@ -139,8 +139,8 @@ namespace BuckShot
             };
 
             line.Positions.Add(new Position(lat, lon));
-            caldulatedPosition = calculatePosition(new Position(lat, lon), imperialEnabled ? 1.60934 : 1, headingHolder + declination); 
-            line.Positions.Add(caldulatedPosition);
+            calculatedPosition = calculatePosition(new Position(lat, lon), imperialEnabled ? 1.60934 : 1, headingHolder + declination); 
+            line.Positions.Add(calculatedPosition);
 
             line.IsClickable = true;
             line.Clicked += async (ls, le) =>
@@ -281,7 +281,7 @@ namespace BuckShot
                 Console.WriteLine(e.ToString());
             }
 
-            Pin kPin = new Pin
+            Pin miscPin = new Pin
             {
                 Tag = selectedPintype + " " + miscCount,
                 Type = PinType.SearchResult,
@@ -291,10 +291,10 @@ namespace BuckShot
 
             };
 
-            kPin.IsDraggable = true;
-            miscPins[miscCount] = kPin;
+            miscPin.IsDraggable = true;
+            miscPins[miscCount] = miscPin;
             miscCount++;
-            map.Pins.Add(kPin);
+            map.Pins.Add(miscPin);
             selectedPintype = "Kill";
             storeProperties();
             storeMarkers();

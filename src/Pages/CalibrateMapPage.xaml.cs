@@ -423,15 +423,15 @@ namespace BuckShot
 
             dist = dist / R;
 
-            double a1 = start.Latitude * Math.PI / 180;
-            double b1 = start.Longitude * Math.PI / 180;
+            double lat1 = start.Latitude * Math.PI / 180;
+            double lon1 = start.Longitude * Math.PI / 180;
             //Assume a bearing (in degrees) you are heading 
             double bear = bearing * Math.PI / 180;
 
             //Calculate the new pos
-            double newLat = Math.Asin(Math.Sin(a1) * Math.Cos(dist) + Math.Cos(a1) * Math.Sin(dist) * Math.Cos(bear));
+            double newLat = Math.Asin(Math.Sin(lat1) * Math.Cos(dist) + Math.Cos(lat1) * Math.Sin(dist) * Math.Cos(bear));
 
-            double newLong = (b1 + Math.Atan2(Math.Sin(bear) * Math.Sin(dist) * Math.Cos(a1), Math.Cos(dist) - Math.Sin(a1) * Math.Sin(newLat)));
+            double newLong = (lon1 + Math.Atan2(Math.Sin(bear) * Math.Sin(dist) * Math.Cos(lat1), Math.Cos(dist) - Math.Sin(lat1) * Math.Sin(newLat)));
 
             //Done calculating Lat. & Long. so convert to degrees for storage                    
             newLat = (180 / Math.PI) * newLat;
@@ -466,24 +466,24 @@ namespace BuckShot
         //Method to calcualte the average of the array
         private double getArrayAverage(double[] input, double lastReading)
         {
-            double retInt = 0;
+            double average = 0;
             int count = 0;
 
             //Incrementing count of array
             foreach (double heading in input)
             {
                 count += 1;
-                retInt += heading;
+                average += heading;
             }
 
             // Calculating and normalizing average
-            retInt = ((retInt / count) + 360) % 360;
+            average = ((average / count) + 360) % 360;
             lastReading = (lastReading + 360) % 360;
 
             // If the average and last reading are either side of north, i.e. -90 and 90 degrees.
-            if ((retInt + declination) > 270 && (lastReading + declination) < 90 || ((retInt + declination) < 90 && (lastReading + declination) > 270 ))
+            if ((average + declination) > 270 && (lastReading + declination) < 90 || ((average + declination) < 90 && (lastReading + declination) > 270 ))
             {
-                retInt = lastReading;
+                average = lastReading;
                 // Fill array with the current reading as array variance is no longer usable.
                 for(int i = 0; i < headingHistory.Length; i++)
                 {
@@ -491,7 +491,7 @@ namespace BuckShot
                 }
             }
 
-            return retInt;
+            return average;
         }
 
     }

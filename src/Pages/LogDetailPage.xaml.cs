@@ -119,7 +119,7 @@ namespace BuckShot.Pages
         {
             Console.WriteLine("Start loc is: " + start.Latitude.ToString() + ", " + start.Longitude.ToString());
             Console.WriteLine("End loc is: " + end.Latitude.ToString() + ", " + end.Longitude.ToString());
-            double bering = 0.0;
+            double bearing = 0.0;
             end.Latitude = end.Latitude * (Math.PI / 180);
             end.Longitude = end.Longitude * (Math.PI / 180);
             start.Latitude = start.Latitude * (Math.PI / 180);
@@ -129,12 +129,12 @@ namespace BuckShot.Pages
             double x = Math.Sin(end.Longitude - start.Longitude) * Math.Cos(end.Latitude);
             double y = Math.Cos(start.Latitude) * Math.Sin(end.Latitude) - Math.Sin(start.Latitude) * Math.Cos(end.Latitude)*Math.Cos(end.Longitude-start.Longitude);
             double outBearing = Math.Atan2(x,y) * (180/Math.PI);
-            bering = (outBearing + 360) % 360; // fix bearing
+            bearing = (outBearing + 360) % 360; // fix bearing
             Console.WriteLine("Calculated bearing of: " + outBearing.ToString());
-            Console.WriteLine("Returning bearing of: " + bering.ToString());
+            Console.WriteLine("Returning bearing of: " + bearing.ToString());
 
 
-            return bering;
+            return bearing;
         }
 
         void goBack(object sender, System.EventArgs e)

@@ -34,12 +34,12 @@ namespace BuckShot
             this.CloseWhenBackgroundIsClicked = false;
 
             //populate picker display with distances
-            var pickerIndex = new List<int>();
+            var distances = new List<int>();
             for (int i = 20; i <= 1000; i=i+10)
             {
-                pickerIndex.Add(i);
+                distances.Add(i);
             }
-            this.distancePicker.ItemsSource = pickerIndex;
+            this.distancePicker.ItemsSource = distances;
 		}
 
         private async void submitInfo(object sender, EventArgs e)
