@@ -604,7 +604,6 @@ namespace BuckShot
         {
             for (int i = headingHistory.Length - 2; i >= 0; i--)
             {
-                double currElem = headingHistory[i];
                 headingHistory[(i + 1)] = headingHistory[i];
             }
         }

@@ -344,7 +344,7 @@ namespace BuckShot
                 {
                     //add new value to heading array
                     headingHistory[headingIndex] = e.Reading.HeadingMagneticNorth;
-                    headingIndex = (headingIndex + 1) % 40;
+                    headingIndex = (headingIndex + 1) % headingHistory.Length;
                 }
                 return;
             }
@@ -358,7 +358,7 @@ namespace BuckShot
             {
                 //add new value to heading array
                 headingHistory[headingIndex] = e.Reading.HeadingMagneticNorth;
-                headingIndex = (headingIndex + 1) % 40;
+                headingIndex = (headingIndex + 1) % headingHistory.Length;
 
                 heading = getArrayAverage(headingHistory);
             }

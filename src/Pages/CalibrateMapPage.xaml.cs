@@ -99,7 +99,7 @@ namespace BuckShot
             }
 
             lastLoc = null;
-            timer = new System.Threading.Timer(new System.Threading.TimerCallback(checkLocation), null, TimeSpan.FromMilliseconds(500), TimeSpan.FromMilliseconds(2000));
+            timer = new System.Threading.Timer(checkLocation, null, TimeSpan.FromMilliseconds(500), TimeSpan.FromMilliseconds(2000));
 
         }
 
@@ -137,7 +137,7 @@ namespace BuckShot
                 {
                     // Adding the last reading into the history array
                     headingHistory[headingIndex] = e.Reading.HeadingMagneticNorth;
-                    headingIndex = (headingIndex + 1) % 40;
+                    headingIndex = (headingIndex + 1) % headingHistory.Length;
                 }
                 return;
             }
