@@ -312,12 +312,12 @@ namespace BuckShot
             IFile delLogs = await buckshotFolder.CreateFileAsync("delLogs.txt", CreationCollisionOption.ReplaceExisting);
 
 
-            string json1 = JsonConvert.SerializeObject(new logStorage(App.deleteLogList),
+            string delLogsJson = JsonConvert.SerializeObject(new logStorage(App.deleteLogList),
                 new JsonSerializerSettings
                 {
                     PreserveReferencesHandling = PreserveReferencesHandling.Objects
                 });
-            await delLogs.WriteAllTextAsync(json1);
+            await delLogs.WriteAllTextAsync(delLogsJson);
         }
 
         private static async Task<List<LoggingDisplay>> getStoredLogs()

@@ -110,8 +110,7 @@ namespace BuckShot.Services
             if (App.monthlyText == "")
             {
                 var filename = "prices.txt";
-                var exit1 = await buckshotFolder.CheckExistsAsync(filename);
-                if (exit1 == ExistenceCheckResult.FileExists)
+                if (await buckshotFolder.CheckExistsAsync(filename) == ExistenceCheckResult.FileExists)
                 {
                     string data = await buckshotFolder.GetFileAsync(filename).Result.ReadAllTextAsync();
                     System.Console.WriteLine("Read file info: " + data);
@@ -124,7 +123,7 @@ namespace BuckShot.Services
             }
             else
             {
-                IFile fileCre = await buckshotFolder.CreateFileAsync("prices.txt", CreationCollisionOption.ReplaceExisting);
+                IFile pricesFile = await buckshotFolder.CreateFileAsync("prices.txt", CreationCollisionOption.ReplaceExisting);
                 string json = JsonConvert.SerializeObject(new PricesStorage
                 {
                     annually = App.annualText,
@@ -135,7 +134,7 @@ namespace BuckShot.Services
                 {
                     PreserveReferencesHandling = PreserveReferencesHandling.Objects
                 });
-                await fileCre.WriteAllTextAsync(json);
+                await pricesFile.WriteAllTextAsync(json);
             }
         }
     }
