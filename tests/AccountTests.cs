@@ -124,10 +124,20 @@ public class AccountTests : AppTest
         Assert.Equal("Kudu", (string)Assert.Single(ServerLogs())["shotAnimal"]);
 
         await LogIn();
+        var map = await Map();
         CrossConnectivity.Current.IsConnected = false;
         await OpenMenu("btnLogOut");
         await Answer("Logout Error", "Ok");
         Assert.True(IsStored("user.txt"));
+
+        // online with the server down: the sync fails, and the map still follows the location
+        CrossConnectivity.Current.IsConnected = true;
+        await StopServer();
+        await Do("tap btnLogOut");
+        await Answer("Logout Error", "Ok");
+        Assert.True(IsStored("user.txt"));
+        Geolocation.DeviceLocation = new Location(-25.71, 28.11);
+        await Until(() => map.CameraPosition.Target.Latitude == -25.71, "the map to follow the location");
     }
 
     [Fact]

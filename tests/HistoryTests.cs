@@ -1,3 +1,4 @@
+using System.Reflection;
 using BuckShot.Pages;
 using Plugin.Connectivity;
 using Xamarin.Forms;
@@ -142,5 +143,20 @@ public class HistoryTests : AppTest
         var uploaded = Assert.Single(ServerLogs(), l => (string)l["shotAnimal"] == "Warthog");
         Assert.Equal((int)uploaded["shotID"], shot.logID);
         Assert.DoesNotContain(ServerLogs(), l => (int)l["shotID"] == 3);
+
+        // a tick that comes while the last sync still waits on the server uploads nothing twice
+        await Do("back");
+        await UntilOn<BasicMapPage>();
+        await PlaceShot("200", "Impala");
+        var page = Phone.Navigation.NavigationStack.Single(p => p is BasicMapPage);
+        var impala = Private<Models.ShotInfo[]>(page, "shotInfos")[1];
+        var syncLogs = typeof(BasicMapPage).GetMethod("syncLogs", BindingFlags.Instance | BindingFlags.NonPublic);
+        await Task.Run(() =>
+        {
+            syncLogs.Invoke(page, new object[] { null });
+            syncLogs.Invoke(page, new object[] { null });
+        });
+        await Until(() => impala.logID != -1, "the new shot matched to its server id");
+        Assert.Single(ServerLogs(), l => (string)l["shotAnimal"] == "Impala");
     }
 }

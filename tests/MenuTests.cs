@@ -71,8 +71,18 @@ public class MenuTests : AppTest
         await Do("tap btnShowHelp");
         await Answer("Device Calibration", "Continue");
 
+        // with no location, each step says so and waits for it
+        Geolocation.DeviceLocation = null;
+        await Do("tap btnCalibrate");
+        await Answer("Location Error", "Ok");
+        Assert.Equal("Start Calibration", (await Get<Button>("btnCalibrate")).Text);
         Geolocation.DeviceLocation = new Location(0, 0);
         await Do("tap btnCalibrate");
+        await Until(() => Phone.Find<Button>("btnCalibrate").Text == "Calibrate Device", "the start taken");
+        Geolocation.DeviceLocation = null;
+        await Do("tap btnCalibrate");
+        await Answer("Location Error", "Ok");
+        Assert.Equal("Calibrate Device", (await Get<Button>("btnCalibrate")).Text);
         Geolocation.DeviceLocation = new Location(0, -0.01);
         await Do("tap btnCalibrate");
         await Until(() => Phone.Find<Button>("btnCalibrate").Text == "Complete", "the line drawn");

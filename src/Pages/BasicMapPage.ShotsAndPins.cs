@@ -267,13 +267,13 @@ namespace BuckShot
 
             try
             {
-                var geoLocationTask = Geolocation.GetLastKnownLocationAsync();
+                var geoLocation = await Geolocation.GetLastKnownLocationAsync();
 
-                if (geoLocationTask != null)
+                if (geoLocation != null)
                 {
-                    fallbackPosition = new Position(geoLocationTask.Result.Latitude, geoLocationTask.Result.Longitude);
-                    latStr = geoLocationTask.Result.Latitude.ToString("0.000");
-                    lonStr = geoLocationTask.Result.Longitude.ToString("0.000");
+                    fallbackPosition = new Position(geoLocation.Latitude, geoLocation.Longitude);
+                    latStr = geoLocation.Latitude.ToString("0.000");
+                    lonStr = geoLocation.Longitude.ToString("0.000");
                 }
             }
             catch (Exception e)
@@ -316,15 +316,15 @@ namespace BuckShot
             Position fallbackPosition = new Position(tarNumLat, tarNumLon);
             try
             {
-                var geoLocationTask = Geolocation.GetLastKnownLocationAsync();
+                var geoLocation = await Geolocation.GetLastKnownLocationAsync();
 
-                if (geoLocationTask != null)
+                if (geoLocation != null)
                 {
-                    fallbackPosition = new Position(geoLocationTask.Result.Latitude, geoLocationTask.Result.Longitude);
+                    fallbackPosition = new Position(geoLocation.Latitude, geoLocation.Longitude);
                     tarNumLat = fallbackPosition.Latitude;
                     tarNumLon = fallbackPosition.Longitude;
-                    latStr = geoLocationTask.Result.Latitude.ToString("0.000");
-                    lonStr = geoLocationTask.Result.Longitude.ToString("0.000");
+                    latStr = geoLocation.Latitude.ToString("0.000");
+                    lonStr = geoLocation.Longitude.ToString("0.000");
                 }
             }
             catch (Exception e)

@@ -209,8 +209,8 @@ namespace BuckShot
                                         markerStorage.shotInfos[i].bearing,
                                         markerStorage.shotInfos[i].shotDist,
                                         markerStorage.shotInfos[i].shotDate,
-                                        markerStorage.shotInfos[i].location,
                                         markerStorage.shotInfos[i].animal,
+                                        markerStorage.shotInfos[i].location,
                                         markerStorage.shotInfos[i].comment,
                                         -1
                                    );
@@ -223,8 +223,8 @@ namespace BuckShot
                                     markerStorage.shotInfos[i].bearing,
                                     markerStorage.shotInfos[i].shotDist,
                                     markerStorage.shotInfos[i].shotDate,
-                                    "",
                                     markerStorage.shotInfos[i].animal,
+                                    "",
                                     markerStorage.shotInfos[i].comment,
                                     -1
                                );

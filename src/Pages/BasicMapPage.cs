@@ -68,6 +68,7 @@ namespace BuckShot
         private string selectedPintype;
 
         public bool canSync;
+        private bool syncing;
 
         public double declination;
 
@@ -213,6 +214,10 @@ namespace BuckShot
 
         private async void syncLogs(object stateInfo)
         {
+            //a sync still waiting on the server is not run again alongside
+            if (syncing)
+                return;
+            syncing = true;
             try
             {
                 if (CrossConnectivity.Current.IsConnected)
@@ -328,6 +333,7 @@ namespace BuckShot
             {
                 System.Console.WriteLine("Caught exception in syncLogs. Error: " + e);
             }
+            syncing = false;
         }
 
         private async void Compass_ReadingChanged(object sender, CompassChangedEventArgs e)
@@ -373,9 +379,9 @@ namespace BuckShot
                 currentLocation = await Geolocation.GetLastKnownLocationAsync();
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                currentLocation = new Location(37.4220, -122.0840);
+                System.Console.WriteLine(ex.ToString());
 
             }
             //call to change rotation of map

@@ -288,6 +288,7 @@ namespace BuckShot
                 catch(Exception ex){
                     System.Console.WriteLine("Cali stage one catch");
                     System.Console.WriteLine(ex.ToString());
+                    await DisplayAlert("Location Error", "Your location could not be found. Please ensure location is enabled and try again.", "Ok");
                 }
             }
             else if (btnCalibrate.Text == "Calibrate Device")
@@ -326,6 +327,7 @@ namespace BuckShot
                 {
                     System.Console.WriteLine("Cali stage two catch");
                     System.Console.WriteLine(ex.ToString());
+                    await DisplayAlert("Location Error", "Your location could not be found. Please ensure location is enabled and try again.", "Ok");
                 }
             }
             else // btnCalibrate.Text == "Complete"
@@ -387,6 +389,7 @@ namespace BuckShot
             dirLine.Positions.Add(new Position(map.CameraPosition.Target.Latitude, map.CameraPosition.Target.Longitude));
             Position endPos = this.calculatePosition(new Position(map.CameraPosition.Target.Latitude, map.CameraPosition.Target.Longitude), 1, heading);
             dirLine.Positions.Add(endPos);
+            map.Polylines.Add(dirLine);
             lineBearing = heading;
             initialLineBearing = lineBearing;
         }

@@ -202,6 +202,7 @@ namespace BuckShot
                 }
 
                 else{
+                    ppage.initTimer();
                     await DisplayAlert("Logout Error", "Please ensure you are connected to the internet before logging out. This is to ensure no information from your offline session is lost.", "Ok");
                 }
 

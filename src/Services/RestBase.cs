@@ -22,7 +22,7 @@ namespace BuckShot.Services
                 string moreparams = "?";
                 foreach (KeyValue param in parameters)
                 {
-                    moreparams += param.Key + "=" + param.Value + "&";
+                    moreparams += Uri.EscapeDataString(param.Key) + "=" + Uri.EscapeDataString(param.Value) + "&";
                 }
                 moreparams = moreparams.Substring(0, moreparams.Length - 1);
                 URL += moreparams;
